@@ -13,6 +13,10 @@ using FontStyle = Sce.PlayStation.Core.Imaging.FontStyle;
 
 namespace PuzzleGameDemo
 {
+	public class CrystalBlinker
+	{
+	}
+
 	public class Board : Node
 	{
 		public static float CrystalSize = 160;

@@ -4,12 +4,18 @@ using Sce.PlayStation.Core.Imaging;
 using Sce.PlayStation.Core.Environment;
 using Sce.PlayStation.HighLevel.GameEngine2D;
 using Sce.PlayStation.HighLevel.GameEngine2D.Base;
-using Sce.PlayStation.HighLevel.GameEngine2D.Graphics;
-using Sce.PlayStation.HighLevel.GameEngine2D.Scene;
 using Sce.PlayStation.Core.Input;
-using Sce.PlayStation.HighLevel.GameEngine2D.Collision;
 
 namespace PuzzleGameDemo {
+	/// <summary>
+	/// A button's callback; it gets the button's index.
+	/// </summary>
+	public delegate void delegateButton(int index);
+
+	public enum ButtonType {
+		NORMAL,
+	}
+
 	/// <summary>
 	/// Holds one on-screen button: its sprite, position, size, labels, pad binding and state flags.
 	/// </summary>

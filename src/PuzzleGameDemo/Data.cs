@@ -6,6 +6,19 @@ using System.Runtime.Serialization;
 
 namespace PuzzleGameDemo
 {
+	/// <summary>
+	/// A fleet slot's ship: No is its index in Board.Ship.
+	/// </summary>
+	public class MyShip
+	{
+		public int No;
+
+		public MyShip(int no)
+		{
+			No = no;
+		}
+	}
+
 	[Serializable]
 	public class Data : ISerializable
 	{

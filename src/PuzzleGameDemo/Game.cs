@@ -5,6 +5,16 @@ using Sce.PlayStation.HighLevel.GameEngine2D.Base;
 
 namespace PuzzleGameDemo
 {
+/// <summary>
+/// A scene that is not cleaned up when another scene replaces it, so its scheduled ticks and actions go on.
+/// </summary>
+public class NoCleanupScene : Sce.PlayStation.HighLevel.GameEngine2D.Scene
+{
+	public override void Cleanup()
+	{
+	}
+}
+
 public class Game
 {	
 	private const string	SAVE_FILE	= "/Documents/data.dat";

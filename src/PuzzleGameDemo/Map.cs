@@ -2,15 +2,12 @@ using System;
 using System.Collections.Generic;
 using Sce.PlayStation.Core;
 using Sce.PlayStation.HighLevel.GameEngine2D;
-using Sce.PlayStation.HighLevel.GameEngine2D.Scene;
 using Sce.PlayStation.HighLevel.GameEngine2D.Base;
 using Sce.PlayStation.Core.Graphics;
 using Sce.PlayStation.Core.Imaging;
-using Sce.PlayStation.HighLevel.GameEngine2D.Collision;
 using Sce.PlayStation.Core.Environment;
 using Sce.PlayStation.Core.Audio;
 using Sce.PlayStation.Core.Input;
-using Sce.PlayStation.Core.Input.Xml;
 
 namespace PuzzleGameDemo {
 	/// <summary>

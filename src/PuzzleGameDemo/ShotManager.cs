@@ -8,6 +8,10 @@ using Sample;
 
 namespace PuzzleGameDemo
 {
+	/// <summary>
+	/// A shot's per-frame effect.
+	/// </summary>
+	public delegate void delegateAction();
 
 	public class ShotManager : Node
 	{
@@ -949,7 +953,7 @@ namespace PuzzleGameDemo
 				if((crystal != null) && (crystal.Life > 0)){
 					// Turns toward a live target by a 0.1 fraction of the remaining angle each
 					// tick.
-					rotation += Support.Sabun(rotation, Support.GetArrow(position, crystal.Sprite.Position), 0.1f);
+					rotation += Support.Sabun(rotation, Support.GetArrow(crystal.Sprite.Position, position), 0.1f);
 				}
 				// Speed is fixed at 10 per tick along the current rotation.
 				this.velocity = Support.AddArrow(this.rotation, 10);
@@ -969,7 +973,7 @@ namespace PuzzleGameDemo
 				interCount--;
 				// Homing stops once time reaches 0.9, so the torpedo then flies straight.
 				if((crystal != null) && (crystal.Life > 0) && (time < 0.9f)){
-					rotation += Support.Sabun(rotation, Support.GetArrow(position, crystal.Sprite.Position), 0.06f);
+					rotation += Support.Sabun(rotation, Support.GetArrow(crystal.Sprite.Position, position), 0.06f);
 				}
 				this.velocity = Support.AddArrow(this.rotation, 5);
 			}
@@ -987,7 +991,7 @@ namespace PuzzleGameDemo
 				}
 				interCount--;
 				if((crystal != null) && (crystal.Life > 0) && (time > 0.1f)){
-					rotation += Support.Sabun(rotation, Support.GetArrow(position, crystal.Sprite.Position), 0.1f);
+					rotation += Support.Sabun(rotation, Support.GetArrow(crystal.Sprite.Position, position), 0.1f);
 				}
 				// Photon flies for the first 0.1 time units, stops between 0.1 and 0.5, then
 				// resumes at speed 12. Homing turns are applied only after 0.1.

@@ -7,6 +7,15 @@ using Sce.PlayStation.HighLevel.GameEngine2D.Base;
 namespace PuzzleGameDemo
 {
     /// <summary>
+    /// 兵器
+    /// </summary>
+    public enum Weapon
+    {
+        GATLING, CANNON, BIGCANNON, LASER, REPAIR, SHIELD, MLASER, MISSILE,
+        TORPEDO, KAITEN, PHOTON, BOM, AIRCRAFT, PARALYSIS, KAMIKAZE, BOOST,
+    }
+
+    /// <summary>
     /// 船の種類
     /// </summary>
     public class Ship
