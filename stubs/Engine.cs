@@ -239,6 +239,8 @@ namespace Sce.PlayStation.HighLevel.GameEngine2D
 
 		internal void Unschedule(Node node) { entries.RemoveAll(e => e.Key == node); }
 
+		internal void Clear() { entries.Clear(); }
+
 		internal void Update(float dt)
 		{
 			foreach (var e in entries.ToArray())
@@ -259,8 +261,11 @@ namespace Sce.PlayStation.HighLevel.GameEngine2D
 		public DirectorGL GL = new DirectorGL();
 		public Scene CurrentScene { get; private set; }
 
+		/// <summary>A new engine: no scene, no scheduled function, no running action.</summary>
 		public static void Initialize(int spritesCapacity, int drawHelpersCapacity, GraphicsContext context)
 		{
+			Scheduler.Instance.Clear();
+			ActionBase.Running.Clear();
 			Instance = new Director();
 			Instance.GL.Context = context;
 		}

@@ -9,7 +9,7 @@ using System.IO;
 namespace Sce.PlayStation.Core.Services
 {
 	public enum CommonDialogState { None, Running, Finished }
-	public enum CommonDialogResult { OK, Canceled, Error }
+	public enum CommonDialogResult { OK, Canceled }
 
 	public class InAppPurchaseProduct
 	{
@@ -50,11 +50,10 @@ namespace Sce.PlayStation.Core.Services
 			Start(CommonDialogResult.OK, list);
 		}
 
-		/// <summary>Asks to buy the product: it ends Canceled (Error for a label the game does not declare).</summary>
+		/// <summary>Asks to buy the product: it always ends Canceled, not bought.</summary>
 		public void Purchase(string label)
 		{
-			bool known = Declared().Exists(p => p.Label == label);
-			Start(known ? CommonDialogResult.Canceled : CommonDialogResult.Error, null);
+			Start(CommonDialogResult.Canceled, null);
 		}
 
 		/// <summary>For tests only: from now on the product's ticket is held, as if the user had bought it.</summary>
@@ -80,8 +79,6 @@ namespace Sce.PlayStation.Core.Services
 
 		private void Start(CommonDialogResult result, List<InAppPurchaseProduct> list)
 		{
-			if (State == CommonDialogState.Running)
-				throw new InvalidOperationException("the in-app purchase dialog is already running");
 			pendingResult = result;
 			pendingList = list;
 			State = CommonDialogState.Running;

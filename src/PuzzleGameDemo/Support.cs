@@ -33,11 +33,13 @@ namespace PuzzleGameDemo
 		}
 
 		/// <summary>
-		/// Frees the texture of that path; the sprites made from it keep their TextureInfo for SpriteReload.
+		/// Frees the texture of that path (if it is loaded); the sprites made from it keep their TextureInfo for
+		/// SpriteReload.
 		/// </summary>
 		public static void SpriteUnload(string path)
 		{
-			textures[path].Texture.Dispose();
+			if (textures[path].Texture != null)
+				textures[path].Texture.Dispose();
 			textures[path].Texture = null;
 		}
 

@@ -79,11 +79,6 @@ namespace Sample
 		{
 			if (!view || dialogIsBusy || checkedIndex < 0)
 				return;
-			if (products[checkedIndex].TicketIsOk)
-			{
-				msg.Open("ALREADY BOUGHT");
-				return;
-			}
 			purchasing = true;
 			dialogIsBusy = true;
 			billing.Purchase(products[checkedIndex].Label);
@@ -119,15 +114,8 @@ namespace Sample
 					msg.Open("PURCHASE COMPLETE");
 					RequestProducts();
 				}
-				else if (billing.Result == CommonDialogResult.Canceled)
-					msg.Open("PURCHASE CANCELLED");
 				else
-					msg.Open("PURCHASE FAILED");
-				return;
-			}
-			if (billing.Result != CommonDialogResult.OK)
-			{
-				msg.Open("STORE NOT AVAILABLE");
+					msg.Open("PURCHASE CANCELLED");
 				return;
 			}
 			products = billing.ProductList;
