@@ -19,7 +19,8 @@ namespace PuzzleGameDemo
 		private static Dictionary<string, TextureInfo> textures = new Dictionary<string, TextureInfo>();
 
 		/// <summary>
-		/// A sprite on the file's texture cut into tilesX by tilesY tiles. The texture is loaded once per path.
+		/// A sprite on the file's texture cut into tilesX by tilesY tiles. The texture is loaded once per path (again
+		/// after SpriteUnload).
 		/// </summary>
 		public static SpriteTile TiledSpriteFromFile(string path, int tilesX, int tilesY)
 		{
@@ -28,6 +29,10 @@ namespace PuzzleGameDemo
 			{
 				info = new TextureInfo(new Texture2D(path, false), new Vector2i(tilesX, tilesY));
 				textures.Add(path, info);
+			}
+			else if (info.Texture == null)
+			{
+				SpriteReload(path);
 			}
 			return new SpriteTile(info);
 		}
