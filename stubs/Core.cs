@@ -88,10 +88,7 @@ namespace Sce.PlayStation.Core
 
 	public static class FMath
 	{
-		public const float PI = (float)System.Math.PI;
 		public static float Sin(float x) { return (float)System.Math.Sin(x); }
-		public static float Cos(float x) { return (float)System.Math.Cos(x); }
-		public static float Atan2(float y, float x) { return (float)System.Math.Atan2(y, x); }
 	}
 
 	/// <summary>The device's /Application/ folder is the running program's own folder here.</summary>

@@ -29,7 +29,7 @@ namespace Sce.PlayStation.Core.Input
 		public static GamePadData GetData(int port) { return InputScript.Pad; }
 	}
 
-	public enum TouchStatus { None, Down, Up, Move, Canceled }
+	public enum TouchStatus { None, Down, Up, Move }
 
 	/// <summary>X and Y are normalized -0.5..0.5 from the screen centre, y down.</summary>
 	public struct TouchData

@@ -131,15 +131,13 @@ namespace Sce.PlayStation.HighLevel.UI
 	{
 		/// <summary>The row's place among all rows of the list, from 0.</summary>
 		public int Index { get; internal set; }
-		public int SectionIndex { get; internal set; }
-		public int IndexInSection { get; internal set; }
 		internal override bool TakesTap { get { return true; } }
 	}
 
 	public delegate ListPanelItem ListItemCreator();
 	public delegate void ListItemUpdater(ListPanelItem item);
 
-	/// <summary>A section of a ListPanel: a title (none drawn when empty) and a number of rows.</summary>
+	/// <summary>A section of a ListPanel: a title (the stand-in draws none) and a number of rows.</summary>
 	public class ListSection
 	{
 		public string Title { get; set; }
@@ -159,7 +157,6 @@ namespace Sce.PlayStation.HighLevel.UI
 	/// </summary>
 	public class ListPanel : Widget
 	{
-		private const float TitleHeight = 40;
 		private ListItemCreator creator;
 		private ListItemUpdater updater;
 
@@ -175,24 +172,12 @@ namespace Sce.PlayStation.HighLevel.UI
 			RemoveAllChildren();
 			float y = 0;
 			int index = 0;
-			for (int s = 0; s < Sections.Count; s++)
+			foreach (ListSection section in Sections)
 			{
-				if (!string.IsNullOrEmpty(Sections[s].Title))
+				for (int i = 0; i < section.ItemCount; i++)
 				{
-					var title = new Label { Text = Sections[s].Title };
-					title.SetPosition(0, y);
-					title.SetSize(Width, TitleHeight);
-					AddChildLast(title);
-					y += TitleHeight;
-				}
-				for (int i = 0; i < Sections[s].ItemCount; i++)
-				{
-					if (creator == null)
-						throw new InvalidOperationException("ListPanel has no list item creator");
 					ListPanelItem item = creator();
 					item.Index = index++;
-					item.SectionIndex = s;
-					item.IndexInSection = i;
 					item.SetPosition(0, y);
 					AddChildLast(item);
 					if (updater != null)
@@ -272,8 +257,6 @@ namespace Sce.PlayStation.HighLevel.UI
 					Tap(target);
 				pressed = null;
 			}
-			else if (t.Status == TouchStatus.Canceled)
-				pressed = null;
 		}
 
 		public static void Render()
