@@ -175,7 +175,7 @@ namespace PuzzleGameDemo
 			ButtonData fire = null;
 			if (isTouch && !wasTouch)
 			{
-				pushed = buttons.Find(b => System.Math.Abs(x - b.x) <= b.width / 2 && System.Math.Abs(y - b.y) <= b.height / 2);
+				pushed = buttons.Find(b => IsOn(b, x, y));
 				if (pushed != null)
 				{
 					pushed.push = true;
@@ -186,7 +186,7 @@ namespace PuzzleGameDemo
 			{
 				pushed.push = false;
 				pushed.SpriteButton.Color = Color(255, 255, 255, 255);
-				if (System.Math.Abs(x - pushed.x) <= pushed.width / 2 && System.Math.Abs(y - pushed.y) <= pushed.height / 2)
+				if (IsOn(pushed, x, y))
 					fire = pushed;
 				pushed = null;
 			}
@@ -195,6 +195,11 @@ namespace PuzzleGameDemo
 				fire = buttons.Find(b => (pad.ButtonsDown & b.padButton) != 0);
 			if (fire != null)
 				fire.button(fire.index);
+		}
+
+		private static bool IsOn(ButtonData b, int x, int y)
+		{
+			return System.Math.Abs(x - b.x) <= b.width / 2 && System.Math.Abs(y - b.y) <= b.height / 2;
 		}
 
 		/// <summary>
