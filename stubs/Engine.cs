@@ -184,9 +184,8 @@ namespace Sce.PlayStation.HighLevel.GameEngine2D
 
 	public class FontMap
 	{
-		public Font Font;
-		public FontMap(Font font, int bufferSize) { Font = font; }
-		public FontMap(Font font, string characters, int bufferSize) { Font = font; }
+		public FontMap(Font font, int bufferSize) { }
+		public FontMap(Font font, string characters, int bufferSize) { }
 	}
 
 	public class Label : Node

@@ -119,8 +119,6 @@ namespace Sample
 				return;
 			}
 			products = billing.ProductList;
-			if (checkedIndex >= products.Count)
-				checkedIndex = -1;
 			Button_1.Enabled = checkedIndex >= 0;
 			ShowProducts();
 			foreach (InAppPurchaseProduct p in products)
