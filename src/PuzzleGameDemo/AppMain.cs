@@ -101,19 +101,18 @@ namespace PuzzleGameDemo
 		UISystem.Update (data);
 		
 
-			// The button checks below test the held state, not a fresh press, so holding Enter
-			// calls the handlers every frame, and OnStart and OnPurchase can both fire in one
-			// frame.
+			// The button checks below test a fresh press, so holding Enter or Back calls no handler
+			// again.
 			GamePadData gamePadData = GamePad.GetData(0);
 			//決定ボタンが押されていたら
-			if ((gamePadData.Buttons & GamePadButtons.Enter) != 0)
+			if ((gamePadData.ButtonsDown & GamePadButtons.Enter) != 0)
 			{
 				if (app != null && app.view == true){
 					app.OnStart(null,null);
 				}
 			}
 		
-		if((gamePadData.Buttons & GamePadButtons.Enter) != 0)
+		if((gamePadData.ButtonsDown & GamePadButtons.Enter) != 0)
 		{
 			if (app != null && app.store!=null && app.store.view == true && app.store.Button_1.Enabled == true && app.store.dialogIsBusy == false)
 			{
@@ -121,19 +120,18 @@ namespace PuzzleGameDemo
 			}
 		}
 		
-		// The message is closed before the store, so a single held Back can close both in the same
-		// frame.
-		if((gamePadData.Buttons & GamePadButtons.Back) != 0)
+		// Back closes the message if one is open, else the store.
+		if((gamePadData.ButtonsDown & GamePadButtons.Back) != 0)
 		{
 			if (app != null && app.store!=null && app.store.msg != null && app.store.msg.view == true)
 			{
 				app.store.msg.OnClose(null,null);
-			
+				return;
 			}
 		}
 		
 		
-		if((gamePadData.Buttons & GamePadButtons.Back) != 0)
+		if((gamePadData.ButtonsDown & GamePadButtons.Back) != 0)
 		{
 			if (app != null && app.store!=null&& app.store.view == true )
 			{

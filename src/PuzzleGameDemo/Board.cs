@@ -1015,7 +1015,7 @@ namespace PuzzleGameDemo
 
 		/// <summary>
 		/// Advances every crystal's attack and checks for the end of battle. If both sides are
-		/// empty in the same tick, GameOver and Win both run.
+		/// empty in the same tick, the battle is lost: only GameOver runs.
 		/// </summary>
 		public void AttackTick()
 		{
@@ -1033,7 +1033,7 @@ namespace PuzzleGameDemo
 			if(!s1) {
 				GameOver();
 			}
-			if(!s2) {
+			else if(!s2) {
 				Win();
 			}
 
@@ -1165,10 +1165,12 @@ namespace PuzzleGameDemo
 		public void SelectCrystal(Crystal crystal)
 		{
 			// lock-on
-			if(SelectedCrystal.Ship.No==-1)
-				Support.SoundSystem.Instance.Play("se_lockon.wav");
-			else
-				Support.SoundSystem.Instance.Play("koe/select"+SelectedCrystal.Ship.No+".wav");
+			if(Game.SeFlag) {
+				if(SelectedCrystal.Ship.No==-1)
+					Support.SoundSystem.Instance.Play("se_lockon.wav");
+				else
+					Support.SoundSystem.Instance.Play("koe/select"+SelectedCrystal.Ship.No+".wav");
+			}
 
 			// trun-reset
 			SelectedCrystal.Reset();

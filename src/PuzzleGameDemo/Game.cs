@@ -222,7 +222,7 @@ public void Initialize()
 	Sce.PlayStation.HighLevel.GameEngine2D.Scheduler.Instance.Schedule(ShopScene, this.TickShop, 0.0f, false, 0);
 	
 	
-	Sce.PlayStation.HighLevel.GameEngine2D.Scheduler.Instance.Schedule(TitleScene, this.TickMap, 0.0f, false, 0);
+	Sce.PlayStation.HighLevel.GameEngine2D.Scheduler.Instance.Schedule(MapScene, this.TickMap, 0.0f, false, 0);
 	
 	try {
 		Load();

@@ -219,8 +219,8 @@ namespace PuzzleGameDemo {
 			ShowMessage(Game.msg[18,Game.Lang]);
 			Support.ClearButton(this);
 			Support.AddButton(this,480, 160, 64, 64, buttonTitle,0,0,0,Game.UIFontMap,Game.msg[22,Game.Lang],GamePadButtons.Select);
-			Support.AddButton(this,672, 160, 64, 64, buttonGiveup,0,0,0,Game.UIFontMap,Game.msg[20,Game.Lang],GamePadButtons.Select);
-			Support.AddButton(this,864, 160, 64, 64, buttonMessageOk,0,0,0,Game.UIFontMap,Game.msg[3,Game.Lang],GamePadButtons.Select);
+			Support.AddButton(this,672, 160, 64, 64, buttonGiveup,0,0,0,Game.UIFontMap,Game.msg[20,Game.Lang],GamePadButtons.Triangle);
+			Support.AddButton(this,864, 160, 64, 64, buttonMessageOk,0,0,0,Game.UIFontMap,Game.msg[3,Game.Lang],GamePadButtons.Back);
 		}
 
 		public void buttonGiveup(int dt)
@@ -245,7 +245,8 @@ namespace PuzzleGameDemo {
 		}
 		public void buttonShop(int dt)
 		{
-			Support.SoundSystem.Instance.Play("koe/shopin.wav");
+			if(Game.SeFlag)
+				Support.SoundSystem.Instance.Play("koe/shopin.wav");
 			Game.Instance.GoShop(this);
 		}
 		public void buttonMessageOk(int index)
@@ -407,9 +408,9 @@ namespace PuzzleGameDemo {
 			} else {
 				ActiveLeft = false;
 			}
-			// Enter acts like a fresh touch on the gamepad-highlighted stage, so the same
-			// selection path below handles it.
-			if ( ((int)gamePadData.Buttons & (int)GamePadButtons.Enter) != 0 ) {
+			// A fresh Enter press acts like a fresh touch on the gamepad-highlighted stage, so the
+			// same selection path below handles it.
+			if ( ((int)gamePadData.ButtonsDown & (int)GamePadButtons.Enter) != 0 ) {
 				if(ActiveStage!=null) {
 					IsTouch = true;
 					WasTouch = false;
@@ -457,6 +458,8 @@ namespace PuzzleGameDemo {
 						ShowMessage(Game.msg[8,Game.Lang]);
 						Support.ClearButton(this);
 						Support.AddButton(this,(float)Game.ButtonNo, 160, 64, 64, buttonMessageOk,0,0,0,Game.UIFontMap,Game.msg[16,Game.Lang],GamePadButtons.Enter);
+						// Like the locked stage, so the Enter that chose the stage does not also press OK.
+						return;
 					}
 				}
 			}

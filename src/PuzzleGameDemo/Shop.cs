@@ -984,12 +984,11 @@ namespace PuzzleGameDemo
 				{
 					Scroll = 0;
 				}
-				// The upper clamp lets the last card sit centred. With 11 cards Scroll stops at
-				// 2688, and (2688+128)/256 = 11 would fall outside the list, so Tick's bounds
-				// check is what prevents an out-of-range index there.
-				if (Scroll > BuyCrystals.Count * 256 - 128)
+				// The upper clamp stops where the last card sits centred: with 11 cards Scroll
+				// stops at 2560.
+				if (Scroll > (BuyCrystals.Count - 1) * 256)
 				{
-					Scroll = BuyCrystals.Count * 256 - 128;
+					Scroll = (BuyCrystals.Count - 1) * 256;
 				}
 				AddScroll *= 0.99f;
 			}

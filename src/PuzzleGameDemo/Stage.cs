@@ -151,7 +151,8 @@ namespace PuzzleGameDemo
 			if(ExplCount == 1)
 			{
 				SetColor();
-				Support.SoundSystem.Instance.Play("se_bal.wav");
+				if(Game.SeFlag)
+					Support.SoundSystem.Instance.Play("se_bal.wav");
 				Game.Instance.Map.ShotManager.AddParticleStageEf(this.Sprite.Position, Vector2.UnitY * 0.0f, Support.Color(255, 255, 255, 255), 7.0f);
 			}
 			// This keeps counting below zero. Only the exact value 1 fires, so each capture
@@ -170,6 +171,7 @@ namespace PuzzleGameDemo
 		/// </summary>
 		public void AddLife(int a, int type)
 		{
+			int before = Seisan;
 			Seisan += a;
 			if(Seisan <= 0)
 			{
@@ -184,13 +186,14 @@ namespace PuzzleGameDemo
 			{
 				Seisan = MaxSeisan;
 			}
-			// Uses the raw amount rather than the clamped one, so the label eases from the
-			// previous shown value.
-			ScoreSabun += a;
+			// Uses the change actually made, so the label eases from the previous shown value.
+			ScoreSabun += Seisan - before;
 		}
 		
 		public void SetColor()
 		{	
+			// The tint loop of the previous colour scheme ends here.
+			Sprite.StopAllActions();
 			// Type 0 shows the flag; every other Type is treated alike.
 			if(Type == 0)
 			{

@@ -258,7 +258,8 @@ namespace PuzzleGameDemo
                     // target arrives.
                     if (AttackCount == 0)
                     {
-                        Support.SoundSystem.Instance.Play("se_ray.wav");
+                        if (Game.SeFlag)
+                            Support.SoundSystem.Instance.Play("se_ray.wav");
                         tpoint = TagetCrystal.Sprite.Position;
                     }
                     norm = tpoint - crystal.Sprite.Position;
@@ -324,7 +325,8 @@ namespace PuzzleGameDemo
 
                     if (AttackCount % 20 == 0)
                     {
-                        Support.SoundSystem.Instance.Play("se_ray.wav");
+                        if (Game.SeFlag)
+                            Support.SoundSystem.Instance.Play("se_ray.wav");
                         tpoint = crs.Sprite.Position;
                     }
                     norm = tpoint - crystal.Sprite.Position;

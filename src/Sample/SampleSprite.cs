@@ -81,6 +81,8 @@ namespace Sample
       this.Degree = 0.0F;
       this.ScaleX = 1.0F;
       this.ScaleY = 1.0F;
+      // The sprite keeps its own clone (SetTexture), so the texture made here is released.
+      texture.Dispose();
     }
 
     /*

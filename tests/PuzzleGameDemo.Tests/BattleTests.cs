@@ -43,6 +43,9 @@ namespace PuzzleGameDemo.Tests
 			Play.Frames("wait 400");
 			Assert.Same(Game.Instance.MapScene, Director.Instance.CurrentScene);
 			Assert.True(Play.Shows("WAR FUND +REVENUE" + revenue + " +MILITARY GAINS" + gains + " @"));
+			// the home system, at its top production, keeps showing it after its pay
+			Play.Frames("pad Enter;pad;wait 5");
+			Assert.True(Play.Shows("100 @ 80,494"));
 
 			Play.Start(fresh: false);
 			Assert.Equal(fund + gains + revenue, Game.data.score);
@@ -64,6 +67,16 @@ namespace PuzzleGameDemo.Tests
 			for (int i = 0; i < Game.STAGE_COUNT; i++)
 				Assert.Equal(before[i] - (Map.Stages[i].Type == 0 ? 10 : 0), Map.Stages[i].Seisan);
 			Assert.True(Play.Shows("WAR FUND +REVENUE" + (before[0] + before[2]) + " @"));
+
+			// both fleets gone in the same frame: the battle is lost, and paid once
+			Play.Start();
+			int fund = Game.data.score;
+			Attack();
+			foreach (Crystal c in board.Crystals)
+				c.AddLife(-10000);
+			Play.Frames("wait 400");
+			Assert.Equal(fund + 100, Game.data.score);
+			Assert.True(Play.Shows("WAR FUND +REVENUE100 @"));
 		}
 
 		[Fact]

@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using Sce.PlayStation.Core.Graphics;
 using Sce.PlayStation.HighLevel.GameEngine2D;
@@ -44,6 +45,9 @@ namespace PuzzleGameDemo.Tests
 			Assert.True(Play.Shows("WAR FUND:1000"));
 			Assert.True(Play.Shows("SHIPYARD"));
 			Assert.True(Play.Shows("PAUSE"));
+			// the player's own system runs one tint loop, not one more for each time its colour was set
+			var running = (System.Collections.IList)typeof(ActionBase).GetField("Running", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+			Assert.Equal(1, running.Cast<ActionBase>().Count(a => a.Target == Map.Stages[0].Sprite));
 
 			Play.Frames("pad Right;pad;wait 2");
 			Assert.Same(Map.Stages[1], Game.Instance.Map.ActiveStage);
@@ -101,6 +105,12 @@ namespace PuzzleGameDemo.Tests
 			Play.Tap(864, 160, 5);
 			Assert.False(Play.Shows("PLEASE SET A SHIP"));
 			Assert.True(Play.Shows("PAUSE"));
+
+			// by pad: an Enter that closes the message and is still held does not open it again
+			Play.Frames("pad Right;pad;pad Enter;pad;wait 2");
+			Assert.True(Play.Shows("PLEASE SET A SHIP"));
+			Play.Frames("pad Enter;wait 5");
+			Assert.False(Play.Shows("PLEASE SET A SHIP"));
 		}
 
 		[Fact]
@@ -114,6 +124,13 @@ namespace PuzzleGameDemo.Tests
 			Assert.True(Play.Shows("CANCEL"));
 
 			Play.Tap(864, 160, 5);
+			Assert.False(Play.Shows("GO TITLE"));
+			Assert.True(Play.Shows("SHIPYARD"));
+
+			// by pad: Triangle is GIVE UP, Back is CANCEL
+			Play.Frames("pad Start;pad;pad Triangle;pad;wait 5");
+			Assert.True(Play.Shows("DO YOU GIVE UP?"));
+			Play.Frames("pad Back;pad;pad Start;pad;pad Back;pad;wait 5");
 			Assert.False(Play.Shows("GO TITLE"));
 			Assert.True(Play.Shows("SHIPYARD"));
 
@@ -215,6 +232,9 @@ namespace PuzzleGameDemo.Tests
 			Assert.True(Play.Shows("IOWA @ 416,376"));
 			Play.Frames("pad Left;wait 34;pad;wait 40");
 			Assert.True(Play.Shows("HELLCAT @ 416,376"));
+			// held past the end, it stops with the last card centred
+			Play.Frames("pad Right;wait 200;pad;wait 40");
+			Assert.Equal(10 * 256f, Game.Instance.Shop.Scroll);
 
 			Play.Tap(864, 64, 5);
 			Assert.False(Game.Instance.Shop.BuyMode);

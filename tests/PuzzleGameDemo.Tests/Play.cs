@@ -17,7 +17,8 @@ namespace PuzzleGameDemo.Tests
 	{
 		public const string SaveFile = "/Documents/data.dat";
 
-		/// <summary>A new start; fresh drops the save first. It ends on the title, its fade-in done.</summary>
+		/// <summary>A new start; fresh drops the save first. It ends on the title, its fade-in done, pad and finger
+		/// released.</summary>
 		public static void Start(bool fresh = true)
 		{
 			Directory.CreateDirectory("/Documents");
@@ -32,7 +33,7 @@ namespace PuzzleGameDemo.Tests
 			AppMain.RenderSub();
 			AppMain.RenderSub();
 			AppMain.Initialize();
-			Frames("wait 130");
+			Frames("pad;up;wait 128");
 		}
 
 		/// <summary>Runs the frames of the script (commands as in the README), as AppMain.Main's loop does.</summary>

@@ -18,12 +18,13 @@ namespace PuzzleGameDemo.Tests
 		public void GoStoreShowsTheStoreSceneWhoseStartListsTheProductAndCloseReturnsToTheGame()
 		{
 			Play.Start();
+			Play.Frames("pad Enter");	// held from the title on: not a press in the store scene
 			Play.Tap(736, 144, 5);
 			Assert.True(AppMain.pheMode);
 			Assert.True(Play.Shows("STORE @ 380,150"));
 			Assert.True(Play.Shows("START @ 380,300"));
 
-			Play.Frames("pad Enter;pad;wait 5");
+			Play.Frames("pad;pad Enter;pad;wait 5");
 			Assert.True(AppMain.app.store.view);
 			// a MyStoreItem row: index, name and price at its own places in the list
 			Assert.True(Play.Shows("1 @ 138,118"));
@@ -51,7 +52,8 @@ namespace PuzzleGameDemo.Tests
 			Assert.True(Play.Shows("PURCHASE CANCELLED"));
 			Play.Frames("pad Back;pad;wait 5");
 			Assert.False(Play.Shows("PURCHASE CANCELLED"));
-			Play.Tap(785, 544 - 490, 5);	// CLOSE, if the store is still open
+			Assert.True(AppMain.app.store.view);	// one Back closes the message alone
+			Play.Tap(785, 544 - 490, 5);	// CLOSE
 			Assert.False(AppMain.pheMode);
 			Assert.False(Game.data.fullVersion);
 
